@@ -40,7 +40,11 @@ internal class Game : StringPollerI, MapCallbackI
     {
         CWorldBuilderFactory factory = new MapMakerSim();
         CDLLHints hints = factory.getMapHints();
-        foreach (string o in options) hints.setValue(o.Split('=')[0], o.Split('=')[1]);
+        foreach (string o in options)
+        {
+            string[] kv = o.Split('=');
+            hints.setValue(kv[0], kv[1]);
+        }
         Game game = new Game { width_ = width, height_ = height };
         string dir = Directory.CreateTempSubdirectory().FullName;
         CMapMaker maker = factory.getMapMaker();

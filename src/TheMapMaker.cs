@@ -931,7 +931,7 @@ namespace WBSimUtils
 
                     while (!sing_end)
                     {
-                        if (--s != 0)
+                        if (--s == 0)
                         {
                             sing_end = true;
                             break;
@@ -958,9 +958,10 @@ namespace WBSimUtils
                         {
                             continue;
                         }
+                        break;
                     }
                 }
-                else // must be a valid place!
+                if (!sing_end) // must be a valid place!
                 {
                     c = MAP2C(r);
                     cr = MAP2R(r);

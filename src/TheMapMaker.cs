@@ -258,11 +258,11 @@ namespace WBSimUtils
                     if (ulist.Count == 0) break;
                     // now assign a city to the current guy based on range to the capital
                     int run = 0;
-                    TempUnitStruct minu = (TempUnitStruct)ulist[run];
+                    TempUnitStruct minu = ulist[run];
                     int minrange = mapUtil_.getLocRange(minu.lx_, minu.ly_, caps[i].lx_, caps[i].ly_);
                     for (int k = 1; k < ulist.Count; k++)
                     {
-                        TempUnitStruct u = (TempUnitStruct)ulist[k];
+                        TempUnitStruct u = ulist[k];
                         int urange = mapUtil_.getLocRange(u.lx_, u.ly_, caps[i].lx_, caps[i].ly_);
                         if (urange < minrange)
                         {
@@ -703,7 +703,7 @@ namespace WBSimUtils
                     }
                     while (stack.Count > 0)
                     {
-                        Altitude ta = (Altitude)stack[0];
+                        Altitude ta = stack[0];
                         stack.RemoveAt(0);
                         findSisterLocs(cont, ta.row, ta.col, stack);
                     }
@@ -713,7 +713,7 @@ namespace WBSimUtils
             }
             for (int j = 0; j < conts.Count; j++)
             {
-                mapa_land += ((ASeaCont)conts[j]).size;
+                mapa_land += conts[j].size;
             }
         }
 
@@ -1161,7 +1161,7 @@ namespace WBSimUtils
             int rnd = 0;
             while (rnd < cities_.Count)
             {
-                TempUnitStruct city = (TempUnitStruct)cities_[rnd];
+                TempUnitStruct city = cities_[rnd];
                 // Efficiency is base plus or minus 0..var-1. The defaults give 71 to 129.
                 city.prod_eff_ = cityBaseEff_ + ((random_.nextInt(2) == 0) ? 1 : -1) * random_.nextInt(cityVarEff_);
                 // With a chance of citySpecPerc_ in 100, a city specialises in a random producible
@@ -1206,7 +1206,7 @@ namespace WBSimUtils
             for (int i = 0; i < conts.Count; i++) cityUsed[i] = 0;
             for (int i = 0; i < ncity; i++)
             {
-                TempUnitStruct u = (TempUnitStruct)cities_[i];
+                TempUnitStruct u = cities_[i];
                 int contIdx = altMap_[mapUtil_.XY2MAP(u.lx_, u.ly_)].cont;
                 if (contIdx >= 0) cityUsed[contIdx]++;
             }
@@ -1267,7 +1267,7 @@ namespace WBSimUtils
             for (int i = 0; i < powerTable.n; i++) powerTable.table[i] = 0;
             for (int i = 0; i < ncity; i++)
             {
-                TempUnitStruct u = (TempUnitStruct)cities_[i];
+                TempUnitStruct u = cities_[i];
                 int contIdx = altMap_[mapUtil_.XY2MAP(u.lx_, u.ly_)].cont;
                 // Without a chosen size every city is a candidate. Otherwise only coastal cities
                 // on a continent of an enabled size (under 10 cities) are candidates.
@@ -1291,7 +1291,7 @@ namespace WBSimUtils
                 {
                     for (int i = 0; i < ncity; i++)
                     {
-                        TempUnitStruct u = (TempUnitStruct)cities_[i];
+                        TempUnitStruct u = cities_[i];
                         if (u.owner_ == -1)
                         {
                             cityTbl.table[i] = 1;
@@ -1301,7 +1301,7 @@ namespace WBSimUtils
                 }
 
                 int city = cityTbl.rand_tab();
-                TempUnitStruct x = (TempUnitStruct)cities_[city];
+                TempUnitStruct x = cities_[city];
                 x.owner_ = (short)k;
                 // Starting cities always get base efficiency 100 and spec "CNUT", overriding the
                 // values set in init_cityprod.
@@ -1315,7 +1315,7 @@ namespace WBSimUtils
                 if (ssum >= mparams_.numPositions_) // done
                     break;
                 cityTbl.table[city] = 0;
-                TempUnitStruct tt = (TempUnitStruct)cities_[city];
+                TempUnitStruct tt = cities_[city];
                 int n_cont = altMap_[mapUtil_.XY2MAP(tt.lx_, tt.ly_)].cont;
                 // In battle mode, every other city on the chosen start's continent is taken out,
                 // so no two positions start on the same continent.
@@ -1323,7 +1323,7 @@ namespace WBSimUtils
                 {
                     for (int j = 0; j < ncity; j++)
                     {
-                        TempUnitStruct u = (TempUnitStruct)cities_[j];
+                        TempUnitStruct u = cities_[j];
                         int u_cont = altMap_[mapUtil_.XY2MAP(u.lx_, u.ly_)].cont;
                         if (n_cont == u_cont)
                         {
@@ -1336,7 +1336,7 @@ namespace WBSimUtils
                 // = 40 gives 17, so distant cities are strongly favoured.
                 for (int j = 0; j < ncity; j++)
                 {
-                    TempUnitStruct u = (TempUnitStruct)cities_[j];
+                    TempUnitStruct u = cities_[j];
                     if (cityTbl.table[j] != 0)
                     {
                         cityTbl.table[j] = 160;
@@ -1344,7 +1344,7 @@ namespace WBSimUtils
                         {
                             if (starting_location[m] != null)
                             {
-                                int dd = (range(((Altitude)starting_location[m]), new Altitude(u.lx_, u.ly_, 0)));
+                                int dd = range(starting_location[m], new Altitude(u.lx_, u.ly_, 0));
                                 dd = (dd * dd / CITYBASEEFF) + 1;
                                 cityTbl.table[j] = Math.Min(cityTbl.table[j], dd);
                             }

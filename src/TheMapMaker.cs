@@ -414,8 +414,8 @@ namespace WBSimUtils
         {
             int[][] look = new int[MX_LAKE][];
             for (int i = 0; i < MX_LAKE; i++) look[i] = new int[MX_LAKE];
-            int[] look_c = new int[21 * 21];
-            int[] look_r = new int[21 * 21];
+            int[] look_c = new int[MX_LAKE * MX_LAKE];
+            int[] look_r = new int[MX_LAKE * MX_LAKE];
             int look_max = 0;
 
             if (icon_type(altMap_[LOC2MAP(loc)].type) != SEA && icon_type(altMap_[LOC2MAP(loc)].type) != CITY) return 0;
@@ -475,7 +475,7 @@ namespace WBSimUtils
             Altitude loc = new Altitude(0, 0, 0);
             Altitude adj = new Altitude(0, 0, 0);
             int toLay = ((land_total_ * (1 + roughness_ / 8 + wetness_ / 8)) / CITYBASEEFF);
-            int doutil = toLay + 10000;
+            int doutil = toLay + TRIES;
             while (toLay > 0 && doutil-- != 0)
             {
                 loc = random_loc_a(1);
@@ -1065,7 +1065,7 @@ namespace WBSimUtils
         {
             Altitude loc = new Altitude(0, 0, 0);
             Altitude adj = new Altitude(0, 0, 0); // whatever
-            int doutil = tolay + 10000;
+            int doutil = tolay + TRIES;
             while (tolay > 0 && doutil-- != 0)
             {
                 loc = random_loc_a(1);
@@ -1100,7 +1100,7 @@ namespace WBSimUtils
         {
             Altitude loc = new Altitude(0, 0, 0);
             Altitude adj = new Altitude(0, 0, 0); // whatever
-            int doutil = tolay + 10000;
+            int doutil = tolay + TRIES;
             while (tolay > 0 && doutil-- != 0)
             {
                 loc = random_loc_a(1);
@@ -1685,20 +1685,20 @@ namespace WBSimUtils
 
         public void lay_rivers()
         {
-            CLoc[] river_turn = new CLoc[200];
-            String[] river_terrain = new String[200];
+            CLoc[] river_turn = new CLoc[MX_RIVER];
+            String[] river_terrain = new String[MX_RIVER];
             CLoc cur_river = null;
             // Target river length scales with land and wetness. Land 2000 at wetness 50 gives 2000
             // * (5 + 10) / 100 = 300 cells.
             int toLay = ((land_total_ * (5 + wetness_ / 5)) / CITYBASEEFF);
-            int doutil = 10000;
+            int doutil = TRIES;
             while (toLay > 0)
             {
                 // Both attempt counters end the whole river pass, not just the current river, so a
                 // short river total is possible on crowded maps.
                 if (--doutil <= 0) return;
 
-                int doCont = 10000;
+                int doCont = TRIES;
                 while (true)
                 {
                     // must be able to move out to make river
@@ -1728,7 +1728,7 @@ namespace WBSimUtils
                     }
                     bool nlake = false;
                     int rturn = 0; //index into the tables
-                    doCont = 10000;
+                    doCont = TRIES;
                     while (true)
                     {
                         if (--doCont <= 0) return;
@@ -1868,8 +1868,8 @@ namespace WBSimUtils
             int staticCol = loc.x - LAKE_LOOK - 1;
 
             look[LOOK_SIZE][LOOK_SIZE] = 1;
-            int[] look_c = new int[21 * 21];
-            int[] look_r = new int[21 * 21];
+            int[] look_c = new int[MX_LAKE * MX_LAKE];
+            int[] look_r = new int[MX_LAKE * MX_LAKE];
             look_c[0] = LOOK_SIZE;
             look_r[0] = LOOK_SIZE;
 

@@ -381,8 +381,7 @@ namespace WBSimUtils
             {
                 for (int j = 0; j < mapUtil_.height_; j++)
                 {
-                    int t = altMap_[mapUtil_.XY2MAP(i, j)].type == "V" ? 1 : 0;
-                    if (t != 0)
+                    if (altMap_[mapUtil_.XY2MAP(i, j)].type == "V")
                     {
                         // now we look around for sea
                         int ret = 5;
@@ -533,8 +532,7 @@ namespace WBSimUtils
             {
                 for (int j = 0; j < mapUtil_.height_; j++)
                 {
-                    int t = altMap_[mapUtil_.XY2MAP(i, j)].type == "M" ? 1 : 0;
-                    if (t != 0)
+                    if (altMap_[mapUtil_.XY2MAP(i, j)].type == "M")
                     {
                         // now we look around
                         int ret = 10;
@@ -568,8 +566,7 @@ namespace WBSimUtils
             {
                 for (int j = 0; j < mapUtil_.height_; j++)
                 {
-                    int t = altMap_[mapUtil_.XY2MAP(i, j)].type == "S" ? 1 : 0;
-                    if (t != 0)
+                    if (altMap_[mapUtil_.XY2MAP(i, j)].type == "S")
                     {
                         // now we look around
                         if ((mapUtil_.validLoc((i - 1), (j - 1)) && (altMap_[mapUtil_.XY2MAP((i - 1), (j - 1))].type == "L")) ||
@@ -607,8 +604,7 @@ namespace WBSimUtils
             {
                 for (int j = 0; j < mapUtil_.height_; j++)
                 {
-                    int t = altMap_[mapUtil_.XY2MAP(i, j)].type == "M" || altMap_[mapUtil_.XY2MAP(i, j)].type == "K" ? 1 : 0;
-                    if (t != 0)
+                    if (altMap_[mapUtil_.XY2MAP(i, j)].type == "M" || altMap_[mapUtil_.XY2MAP(i, j)].type == "K")
                     {
                         // now we look around
                         if (mapUtil_.validLoc(i - 1, j) && (altMap_[mapUtil_.XY2MAP((i - 1), (j))].type == "L") && !hillLocs.ContainsKey(mapUtil_.XY2MAP((i - 1), j)))
@@ -1315,8 +1311,7 @@ namespace WBSimUtils
                 if (ssum >= mparams_.numPositions_) // done
                     break;
                 cityTbl.table[city] = 0;
-                TempUnitStruct tt = cities_[city];
-                int n_cont = altMap_[mapUtil_.XY2MAP(tt.lx_, tt.ly_)].cont;
+                int n_cont = altMap_[mapUtil_.XY2MAP(x.lx_, x.ly_)].cont;
                 // In battle mode, every other city on the chosen start's continent is taken out,
                 // so no two positions start on the same continent.
                 if (i_battle_unit && n_cont >= 0)
@@ -1630,8 +1625,8 @@ namespace WBSimUtils
             // ring keeps the initial sea.
             for (int r = 2; r <= mapa_n_row - 3; r++)
             {
-                for (int cc = cstart, l = CR2MAP(cstart, r), cr = CR2MAP(cstart, r);
-                         cc <= cend; cc++, l++, cr++)
+                for (int cc = cstart, l = CR2MAP(cstart, r);
+                         cc <= cend; cc++, l++)
                 {
                     // A cell whose four orthogonal neighbours are all below sea level is left
                     // untyped three times in four. It keeps the "S" set in worldBuild, which
@@ -1645,33 +1640,33 @@ namespace WBSimUtils
                     {
                         if (altMap_[l].f < sea_alt)
                         {
-                            altMap_[cr].type = "S";
+                            altMap_[l].type = "S";
                         }
                         else if (altMap_[l].f < edge_alt)
                         {
-                            altMap_[cr].type = "L";
+                            altMap_[l].type = "L";
                         }
                         else if (altMap_[l].f < hill_alt)
                         {
-                            altMap_[cr].type = "R";
+                            altMap_[l].type = "R";
                             if (!do311TerrainOnly_)
                             {
                                 if ((r == rwetla) || (r == rwetla + 1) || (r == rwetla - 1))
                                 {
-                                    if (random_.nextInt(2) == 0) altMap_[cr].type = ("W");
+                                    if (random_.nextInt(2) == 0) altMap_[l].type = ("W");
                                 }
-                                else if ((rwetla - 1) > r) altMap_[cr].type = ("W");
+                                else if ((rwetla - 1) > r) altMap_[l].type = ("W");
                                 else if ((r == rwetlb) || (r == rwetlb + 1) || (r == rwetlb - 1))
                                 {
-                                    if (random_.nextInt(2) == 0) altMap_[cr].type = ("W");
+                                    if (random_.nextInt(2) == 0) altMap_[l].type = ("W");
                                 }
-                                else if (r > rwetlb) altMap_[cr].type = ("W");
+                                else if (r > rwetlb) altMap_[l].type = ("W");
 
                             }
                         }
                         else
                         {
-                            altMap_[cr].type = "M";
+                            altMap_[l].type = "M";
                         }
                     }
                 }

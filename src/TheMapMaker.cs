@@ -257,8 +257,8 @@ namespace WBSimUtils
                 {
                     if (ulist.Count == 0) break;
                     // now assign a city to the current guy based on range to the capital
-                    int run = 0;
-                    TempUnitStruct minu = ulist[run];
+                    int minindex = 0;
+                    TempUnitStruct minu = ulist[minindex];
                     int minrange = mapUtil_.getLocRange(minu.lx_, minu.ly_, caps[i].lx_, caps[i].ly_);
                     for (int k = 1; k < ulist.Count; k++)
                     {
@@ -267,12 +267,12 @@ namespace WBSimUtils
                         if (urange < minrange)
                         {
                             minu = u;
-                            run = k;
+                            minindex = k;
                             minrange = urange;
                         }
                     }
                     minu.owner_ = (short)i;
-                    ulist.RemoveAt(run);
+                    ulist.RemoveAt(minindex);
                 }
             }
             // now we handle the requirement that we need to have "important" cities for the guys
@@ -474,8 +474,8 @@ namespace WBSimUtils
             Altitude loc = new Altitude(0, 0, 0);
             Altitude adj = new Altitude(0, 0, 0);
             int toLay = ((land_total_ * (1 + roughness_ / 8 + wetness_ / 8)) / CITYBASEEFF);
-            int doutil = toLay + TRIES;
-            while (toLay > 0 && doutil-- != 0)
+            int tries_left = toLay + TRIES;
+            while (toLay > 0 && tries_left-- != 0)
             {
                 loc = random_loc_a(1);
                 int type = icon_type(altMap_[LOC2MAP(loc)].type);
@@ -506,12 +506,12 @@ namespace WBSimUtils
         /// </summary>
         private void add_city(int x, int y)
         {
-            TempUnitStruct utest2 = new TempUnitStruct();
-            utest2.lx_ = x;
-            utest2.ly_ = y;
-            utest2.utype_ = "CI";
+            TempUnitStruct city = new TempUnitStruct();
+            city.lx_ = x;
+            city.ly_ = y;
+            city.utype_ = "CI";
             altMap_[mapUtil_.XY2MAP(x, y)].type = "C";
-            cities_.Add(utest2);
+            cities_.Add(city);
             // do cont seas processing
             if (altMap_[mapUtil_.XY2MAP(x, y)].cont >= 0)
             {
@@ -1061,8 +1061,8 @@ namespace WBSimUtils
         {
             Altitude loc = new Altitude(0, 0, 0);
             Altitude adj = new Altitude(0, 0, 0); // whatever
-            int doutil = tolay + TRIES;
-            while (tolay > 0 && doutil-- != 0)
+            int tries_left = tolay + TRIES;
+            while (tolay > 0 && tries_left-- != 0)
             {
                 loc = random_loc_a(1);
                 int type = icon_type(altMap_[LOC2MAP(loc)].type);
@@ -1096,8 +1096,8 @@ namespace WBSimUtils
         {
             Altitude loc = new Altitude(0, 0, 0);
             Altitude adj = new Altitude(0, 0, 0); // whatever
-            int doutil = tolay + TRIES;
-            while (tolay > 0 && doutil-- != 0)
+            int tries_left = tolay + TRIES;
+            while (tolay > 0 && tries_left-- != 0)
             {
                 loc = random_loc_a(1);
                 int type = icon_type(altMap_[LOC2MAP(loc)].type);
@@ -1112,7 +1112,7 @@ namespace WBSimUtils
                     v = 4;
                 }
                 bool land = false;
-                bool nn = false; // for city checking
+                bool near_city = false; // for city checking
                 if (altMap_[LOC2MAP(loc)].cont >= 0) land = conts[altMap_[LOC2MAP(loc)].cont].port;
 
                 for (int i = 0; i < 8; i++)
@@ -1138,11 +1138,11 @@ namespace WBSimUtils
                     }
                     else if (type == CITY)
                     {
-                        nn = true;
+                        near_city = true;
                     }
                 }
                 // A site needs a port continent or a large adjacent sea, and no adjacent city.
-                if (!land || nn) continue;
+                if (!land || near_city) continue;
                 if (random_.nextInt(12) >= v) continue;
                 add_city(loc.col, loc.row);
                 tolay--;
@@ -1154,10 +1154,10 @@ namespace WBSimUtils
         {
             UnitQueryI ci_data = unitData_.getUnitInfo("CI");
             List<String> prods = ci_data.produceables();
-            int rnd = 0;
-            while (rnd < cities_.Count)
+            int i = 0;
+            while (i < cities_.Count)
             {
-                TempUnitStruct city = cities_[rnd];
+                TempUnitStruct city = cities_[i];
                 // Efficiency is base plus or minus 0..var-1. The defaults give 71 to 129.
                 city.prod_eff_ = cityBaseEff_ + ((random_.nextInt(2) == 0) ? 1 : -1) * random_.nextInt(cityVarEff_);
                 // With a chance of citySpecPerc_ in 100, a city specialises in a random producible
@@ -1177,7 +1177,7 @@ namespace WBSimUtils
                     }
 
                 }
-                rnd++;
+                i++;
             }
         }
         /**
@@ -1233,11 +1233,11 @@ namespace WBSimUtils
                     powerTable.tot += powerTable.table[i];
                 }
             }
-            bool i_battle_unit = false;
+            bool own_continents = false;
             if (powerTable.tot != 0)
             {
                 bpower[powerTable.rand_tab()] = true;
-                i_battle_unit = true;
+                own_continents = true;
             }
             else
             {
@@ -1245,14 +1245,14 @@ namespace WBSimUtils
                 // numPositions_. For example, 6 positions with four 3-city and three 5-city
                 // continents enable sizes 2 to 5. Single-city continents are never enabled here.
                 bpower[2] = true;
-                int ttt = power[2] / 2;
+                int conts_found = power[2] / 2;
                 for (int i = 3; i <= 9; i++)
                 {
                     bpower[i] = true;
-                    ttt += power[i] / i;
-                    if (ttt >= mparams_.numPositions_)
+                    conts_found += power[i] / i;
+                    if (conts_found >= mparams_.numPositions_)
                     {
-                        i_battle_unit = true;
+                        own_continents = true;
                         break;
                     }
                 }
@@ -1267,7 +1267,7 @@ namespace WBSimUtils
                 int contIdx = altMap_[mapUtil_.XY2MAP(u.lx_, u.ly_)].cont;
                 // Without a chosen size every city is a candidate. Otherwise only coastal cities
                 // on a continent of an enabled size (under 10 cities) are candidates.
-                if (!i_battle_unit || ((contIdx >= 0) && cityUsed[contIdx] < 10 && bpower[cityUsed[contIdx]] && nx_2_sea(u.lx_, u.ly_)))
+                if (!own_continents || ((contIdx >= 0) && cityUsed[contIdx] < 10 && bpower[cityUsed[contIdx]] && nx_2_sea(u.lx_, u.ly_)))
                 {
                     cityTbl.table[i] = 1;
                 }
@@ -1276,7 +1276,7 @@ namespace WBSimUtils
                     cityTbl.table[i] = 0;
                 }
             }
-            int ssum = 0;
+            int placed = 0;
             for (int k = 0; k < mparams_.numPositions_; k++)
             {
                 starting_location[k] = null;
@@ -1305,16 +1305,16 @@ namespace WBSimUtils
                 x.spec_ = "CNUT";
                 x.is_capital_ = mparams_.needCapitals_;
                 starting_location[k] = new Altitude(x.lx_, x.ly_, 0);
-                ssum++;
+                placed++;
                 // The loop leaves right after the last position so no weights are recomputed
                 // needlessly.
-                if (ssum >= mparams_.numPositions_) // done
+                if (placed >= mparams_.numPositions_) // done
                     break;
                 cityTbl.table[city] = 0;
                 int n_cont = altMap_[mapUtil_.XY2MAP(x.lx_, x.ly_)].cont;
-                // In battle mode, every other city on the chosen start's continent is taken out,
-                // so no two positions start on the same continent.
-                if (i_battle_unit && n_cont >= 0)
+                // With own continents, every other city on the chosen start's continent is taken
+                // out, so no two positions start on the same continent.
+                if (own_continents && n_cont >= 0)
                 {
                     for (int j = 0; j < ncity; j++)
                     {
@@ -1560,10 +1560,10 @@ namespace WBSimUtils
         {
             // Histogram of elevations 0..100 over the interior cells, used to place the terrain
             // cutoffs.
-            int[] constant = new int[CITYBASEEFF + 1];
+            int[] histogram = new int[CITYBASEEFF + 1];
             for (int c = 0; c <= CITYBASEEFF; c++)
             {
-                constant[c] = 0;
+                histogram[c] = 0;
             }
             // Each cell is jittered by up to slant_const - 1 either way. Roughness 50 gives
             // slant_const 4 and a jitter of -3 to 3, then the value is clamped to 0..100.
@@ -1575,7 +1575,7 @@ namespace WBSimUtils
                     int t = altMap_[l].f + (random_.nextInt(slant_const) - random_.nextInt(slant_const));
                     t = Math.Min(CITYBASEEFF, Math.Max(0, t));
                     altMap_[l].f = t;
-                    constant[t]++;
+                    histogram[t]++;
                 }
             }
 
@@ -1584,7 +1584,7 @@ namespace WBSimUtils
             int ef1 = Math.Min(Math.Min(70 + (mapa_size / 500), 90), 50 + (wetness_ / 2));
             int ef2 = (mapa_size_eff * ef1) / CITYBASEEFF;
             int sea_alt = 0, temp = 0;
-            while ((temp += constant[sea_alt]) < ef2) sea_alt++;
+            while ((temp += histogram[sea_alt]) < ef2) sea_alt++;
             land_total_ = mapa_size_eff - temp;
 
             // The next cutoffs split the remaining land in turn. About 75 to 84% of it (roughness
@@ -1592,13 +1592,13 @@ namespace WBSimUtils
             // becomes mountain.
             ef1 = 90 - roughness_ / 8 - random_.nextInt(10);
             ef2 = temp + ((mapa_size_eff - temp) * ef1) / CITYBASEEFF;
-            int edge_alt = sea_alt + 1;
-            while ((temp += constant[edge_alt]) < ef2) edge_alt++;
+            int clear_alt = sea_alt + 1;
+            while ((temp += histogram[clear_alt]) < ef2) clear_alt++;
 
             ef1 = 85 - roughness_ / 8 - random_.nextInt(10);
             ef2 = temp + ((mapa_size_eff - temp) * ef1) / CITYBASEEFF;
-            int hill_alt = edge_alt + 1;
-            while ((temp += constant[hill_alt]) < ef2) hill_alt++;
+            int rough_alt = clear_alt + 1;
+            while ((temp += histogram[rough_alt]) < ef2) rough_alt++;
 
             int cstart = 0;
             int cend = 0;
@@ -1642,11 +1642,11 @@ namespace WBSimUtils
                         {
                             altMap_[l].type = "S";
                         }
-                        else if (altMap_[l].f < edge_alt)
+                        else if (altMap_[l].f < clear_alt)
                         {
                             altMap_[l].type = "L";
                         }
-                        else if (altMap_[l].f < hill_alt)
+                        else if (altMap_[l].f < rough_alt)
                         {
                             altMap_[l].type = "R";
                             if (!do311TerrainOnly_)
@@ -1686,12 +1686,12 @@ namespace WBSimUtils
             // Target river length scales with land and wetness. Land 2000 at wetness 50 gives 2000
             // * (5 + 10) / 100 = 300 cells.
             int toLay = ((land_total_ * (5 + wetness_ / 5)) / CITYBASEEFF);
-            int doutil = TRIES;
+            int tries_left = TRIES;
             while (toLay > 0)
             {
                 // Both attempt counters end the whole river pass, not just the current river, so a
                 // short river total is possible on crowded maps.
-                if (--doutil <= 0) return;
+                if (--tries_left <= 0) return;
 
                 int doCont = TRIES;
                 while (true)
